@@ -70,6 +70,7 @@ public class FreeView : MonoBehaviour, IRecieverMessage
 		Free1.SetActive(false);
 		Free2.SetActive(false);
 		Free3.SetActive(false);
+		Free4.SetActive(false);
 		
 	}
 

@@ -196,6 +196,6 @@ public class MainView : MonoBehaviour, IRecieverMessage
 		if(stageno==1)
 			wallpaper.sprite = Resources.Load<Sprite>("Image/stage/Stage01");
 		else
-			wallpaper.sprite = Util.GetSprite((string.Format("stage/Stage01.png",stageno)),Util.center);
+			wallpaper.sprite = Util.GetSprite((string.Format("stage/Stage{0:D2}.png",stageno)),Util.center);
 	}	
 }
