@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using SylaRiaFramework;
 
 GameObject canvas = Scene.Load();
 Run(canvas);
@@ -21,37 +20,9 @@ while ((line = Console.ReadLine()) != null) {
         case "resume": Engine.Pause(false); break;
         case "offline": Application.internetReachability = NetworkReachability.NotReachable; break;
         case "online": Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork; break;
-        default: Tap(words); break;
+        default: Scene.Tap(words); break;
     }
     Run(canvas);
-}
-
-// A tap: OnRecieve to the object's IRecieverMessage, else SendMessage(callFuncName).
-static void Tap(string[] words)
-{
-    GameObject target = GameObject.Find(words[0]);
-    if (target == null || words.Length < 2) {
-        Console.WriteLine("no such object or call: " + string.Join(" ", words));
-        return;
-    }
-    GameObject sender = target;
-    if (words.Length > 2) {
-        foreach (string name in words[2].Split('/')) {
-            sender = sender?.FindDeep(name);
-        }
-    }
-    IRecieverMessage[] receivers = target.GetComponents<IRecieverMessage>();
-    try {
-        foreach (IRecieverMessage receiver in receivers) {
-            receiver.OnRecieve(words[1], sender, string.Empty);
-        }
-    } catch (Exception e) {
-        // As the engine does, a handler's exception is logged and the game goes on.
-        Debug.LogError(e);
-    }
-    if (receivers.Length == 0) {
-        target.SendMessage(words[1]);
-    }
 }
 
 // One second of frames, then the screen.

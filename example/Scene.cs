@@ -1,5 +1,6 @@
 // The host's part: builds in code the objects the game's scene holds, with the components and
 // fields that the scripts read, as the engine does when it loads the scene. Not a scene file.
+using System;
 using UnityEngine;
 using UnityEngine.UI;
 using SylaRiaFramework;
@@ -94,6 +95,34 @@ public static class Scene
         }
         stage.AddComponent<StageSelect>();
         return canvas;
+    }
+
+    /// <summary>A tap: OnRecieve to the object's IRecieverMessage, else SendMessage(callFuncName).</summary>
+    public static void Tap(params string[] words)
+    {
+        GameObject target = GameObject.Find(words[0]);
+        if (target == null || words.Length < 2) {
+            Console.WriteLine("no such object or call: " + string.Join(" ", words));
+            return;
+        }
+        GameObject sender = target;
+        if (words.Length > 2) {
+            foreach (string name in words[2].Split('/')) {
+                sender = sender?.FindDeep(name);
+            }
+        }
+        IRecieverMessage[] receivers = target.GetComponents<IRecieverMessage>();
+        try {
+            foreach (IRecieverMessage receiver in receivers) {
+                receiver.OnRecieve(words[1], sender, string.Empty);
+            }
+        } catch (Exception e) {
+            // As the engine does, a handler's exception is logged and the game goes on.
+            Debug.LogError(e);
+        }
+        if (receivers.Length == 0) {
+            target.SendMessage(words[1]);
+        }
     }
 
     private static T Manager<T>() where T : Component, new()
