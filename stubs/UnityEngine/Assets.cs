@@ -59,11 +59,9 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public bool loop;
-        public bool isPlaying { get; private set; }
 
         public void Play()
         {
-            isPlaying = clip != null;
             Debug.Log("AudioSource Play " + clip?.name);
         }
     }
@@ -73,8 +71,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<Type, string[]> extensions = new Dictionary<Type, string[]> {
             { typeof(Sprite), new[] { ".png" } },
-            { typeof(Texture2D), new[] { ".png" } },
-            { typeof(TextAsset), new[] { ".txt", ".csv", ".json", ".bytes" } },
+            { typeof(TextAsset), new[] { ".txt", ".csv" } },
             { typeof(AudioClip), new[] { ".wav" } },
         };
         private static string Root { get { return Path.Combine(AppContext.BaseDirectory, "Resources"); } }
@@ -108,9 +105,6 @@ namespace UnityEngine
             }
             Texture2D tex = new Texture2D(2, 2, TextureFormat.ATC_RGBA8, false) { name = name };
             tex.LoadImage(File.ReadAllBytes(file));
-            if (type == typeof(Texture2D)) {
-                return tex;
-            }
             return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.Tight);
         }
     }
@@ -122,7 +116,6 @@ namespace UnityEngine
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
 
-        public string url { get; }
         public bool isDone { get; }
         public float progress { get { return isDone ? 1f : 0f; } }
         public string error { get; }
@@ -131,7 +124,6 @@ namespace UnityEngine
 
         public WWW(string url)
         {
-            this.url = url;
             try {
                 if (url.StartsWith("file://")) {
                     bytes = File.ReadAllBytes(new Uri(url).LocalPath);

@@ -26,12 +26,10 @@ namespace UnityEngine
         public override bool Equals(object o) { return o is Object other && this == other; }
         public override int GetHashCode() { return base.GetHashCode(); }
 
+        // The scripts destroy only GameObjects.
         public static void Destroy(Object o)
         {
-            GameObject go = o as GameObject ?? (o as Component)?.gameObject;
-            if (go == null) {
-                return;
-            }
+            GameObject go = (GameObject)o;
             foreach (Transform child in go.transform.Cast<Transform>().ToList()) {
                 Destroy(child.gameObject);
             }

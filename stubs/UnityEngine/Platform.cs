@@ -8,8 +8,8 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { Android, LinuxPlayer }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
+    public enum RuntimePlatform { Android }
+    public enum NetworkReachability { NotReachable, ReachableViaLocalAreaNetwork }
 
     public static class Application
     {
@@ -33,14 +33,14 @@ namespace UnityEngine
         private static string loadedFrom;
         private static Dictionary<string, int> values;
 
-        private static string File_ { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
+        private static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.txt"); } }
 
         private static Dictionary<string, int> Values()
         {
-            if (loadedFrom != File_) {
-                loadedFrom = File_;
-                values = File.Exists(File_)
-                    ? File.ReadAllLines(File_).Select(l => l.Split('\t')).ToDictionary(p => p[0], p => int.Parse(p[1]))
+            if (loadedFrom != FilePath) {
+                loadedFrom = FilePath;
+                values = File.Exists(FilePath)
+                    ? File.ReadAllLines(FilePath).Select(l => l.Split('\t')).ToDictionary(p => p[0], p => int.Parse(p[1]))
                     : new Dictionary<string, int>();
             }
             return values;
@@ -58,7 +58,7 @@ namespace UnityEngine
         {
             Values()[key] = value;
             Directory.CreateDirectory(Application.persistentDataPath);
-            File.WriteAllLines(File_, values.Select(p => p.Key + "\t" + p.Value));
+            File.WriteAllLines(FilePath, values.Select(p => p.Key + "\t" + p.Value));
         }
     }
 
@@ -100,7 +100,6 @@ namespace UnityEngine
     {
         public float x, y;
         public Vector2(float x, float y) { this.x = x; this.y = y; }
-        public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y); }
     }
 
     public struct Vector3
@@ -108,7 +107,6 @@ namespace UnityEngine
         public float x, y, z;
         public Vector3(float x, float y, float z = 0) { this.x = x; this.y = y; this.z = z; }
         public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
-        public override string ToString() { return "(" + x + ", " + y + ", " + z + ")"; }
     }
 
     public struct Rect
@@ -121,6 +119,5 @@ namespace UnityEngine
     {
         public float r, g, b, a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
-        public override string ToString() { return "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")"; }
     }
 }
