@@ -43,7 +43,7 @@ namespace UnityEngine
             go.transform.SetParent(null);
             go.destroyed = true;
             Engine.objects.Remove(go);
-            Engine.coroutines.RemoveAll(r => r.owner.gameObject == go);
+            Engine.coroutines.RemoveAll(r => ReferenceEquals(r.owner.gameObject, go));
         }
 
         public static void DontDestroyOnLoad(Object o) { }
