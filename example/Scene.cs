@@ -24,7 +24,7 @@ public static class Scene
         Manager<AD_Chartboost>();
         Manager<AD_NoahManager>();
         Manager<AD_IGAWorks>();
-        Manager<CARewardManager>().Obj_BackApp = Child(canvas, "Obj_BackApp");
+        Manager<CARewardManager>().Obj_BackApp = Add<Image>(canvas, "Obj_BackApp").gameObject.AddComponent<Button>().gameObject;
         Manager<DownloadManager>();
         Manager<TapjoyLib>();
         Manager<InAppBillingManager>();
@@ -97,19 +97,19 @@ public static class Scene
         return canvas;
     }
 
-    /// <summary>A tap: OnRecieve to the object's IRecieverMessage, else SendMessage(callFuncName).</summary>
+    /// <summary>A tap on an active object and sender: OnRecieve to the object's IRecieverMessage, else SendMessage(callFuncName).</summary>
     public static void Tap(params string[] words)
     {
         GameObject target = GameObject.Find(words[0]);
-        if (target == null || words.Length < 2) {
-            Console.WriteLine("no such object or call: " + string.Join(" ", words));
-            return;
-        }
         GameObject sender = target;
-        if (words.Length > 2) {
+        if (target != null && words.Length > 2) {
             foreach (string name in words[2].Split('/')) {
                 sender = sender?.FindDeep(name);
             }
+        }
+        if (target == null || words.Length < 2 || sender == null || !sender.activeInHierarchy) {
+            Console.WriteLine("no such object or call: " + string.Join(" ", words));
+            return;
         }
         IRecieverMessage[] receivers = target.GetComponents<IRecieverMessage>();
         try {

@@ -121,6 +121,11 @@ public class ScreenTests
         Scene.Tap("PartyView", "OnBuy", "AutoProd_2/Bt_Buy");
         Assert.Equal(0, App.charaNum[2]);
         Assert.Equal(50, App.prod);
+        App.charaNum[1] = 100;
+        App.prod = 1e9;
+        Scene.Tap("PartyView", "OnBuy", "AutoProd_1/Bt_Buy");
+        Assert.Equal(100, App.charaNum[1]);
+        Assert.Equal(1e9, App.prod);
     }
 
     [Fact]

@@ -192,7 +192,7 @@ public class PartyView : MonoBehaviour, IRecieverMessage
 			if(chara_max == -1)
 				chara_max = int.MaxValue;
 
-			if(thiscom >= -2 && thiscom <= chara_max){
+			if(thiscom >= -2 && thiscom < chara_max){
 				// Negative counts of -1 or -2 are priced as level 0.
 				if(thiscom < 0){thiscom = 0;}
 				double price = 0d;

@@ -1,5 +1,5 @@
-// Stand-in for the Noah ad SDK's Unity plugin. Not the SDK: nothing is fetched or drawn. It lists
-// each call and answers at once, as the plugin does, by SendMessage to the object named "Noah" with
+// Stand-in for the Noah ad SDK's Unity plugin. Not the SDK: nothing is fetched or drawn. It logs and
+// lists each call and answers at once, as the plugin does, by SendMessage to the object named "Noah" with
 // JSON {"result": code}. Connect fails without an app key and secret; the other calls answer
 // Unconnected until a Connect succeeded.
 using System.Collections.Generic;
@@ -51,41 +51,47 @@ namespace NoahUnity
             handler.SendMessage(method, "{\"result\":" + (int)state + "}");
         }
 
+        private void Call(string call)
+        {
+            calls.Add(call);
+            Debug.Log("Noah " + call);
+        }
+
         private ResultState Connected() { return isConnected ? ResultState.Success : ResultState.Unconnected; }
 
         public void Connect(string consumerKey, string secretKey, string actionId, string callback)
         {
-            calls.Add("Connect");
+            Call("Connect");
             isConnected = !string.IsNullOrEmpty(consumerKey) && !string.IsNullOrEmpty(secretKey);
             Answer("OnConnect", isConnected ? ResultState.Success : ResultState.Failure);
         }
 
         public void SetGUID(string guid, string callback)
         {
-            calls.Add("SetGUID");
+            Call("SetGUID");
             Answer("OnGUID", Connected());
         }
 
         public void ShowBannerView(BannerSize size, float x, float y)
         {
-            calls.Add("ShowBannerView");
+            Call("ShowBannerView");
             isBannerShown = isConnected;
             Answer("OnBannerView", Connected());
         }
 
         public void Offer(string guid, Orientation orientation, string callback)
         {
-            calls.Add("Offer");
+            Call("Offer");
             Answer("OnOffer", Connected());
         }
 
         public Vector2 GetBannerSize(BannerSize size) { return new Vector2(320, 50); }
         public bool GetOfferFlag() { return isConnected; }
-        public void SetBannerEffect(BannerEffect effect) { calls.Add("SetBannerEffect:" + effect); }
-        public void SetDebugMode(bool flag) { calls.Add("SetDebugMode"); }
-        public void CloseBanner() { calls.Add("CloseBanner"); isBannerShown = false; }
-        public void Suspend() { calls.Add("Suspend"); }
-        public void Resume() { calls.Add("Resume"); }
-        public void Close() { calls.Add("Close"); isConnected = false; isBannerShown = false; }
+        public void SetBannerEffect(BannerEffect effect) { Call("SetBannerEffect:" + effect); }
+        public void SetDebugMode(bool flag) { Call("SetDebugMode"); }
+        public void CloseBanner() { Call("CloseBanner"); isBannerShown = false; }
+        public void Suspend() { Call("Suspend"); }
+        public void Resume() { Call("Resume"); }
+        public void Close() { Call("Close"); isConnected = false; isBannerShown = false; }
     }
 }
