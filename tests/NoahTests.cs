@@ -75,6 +75,8 @@ public class NoahTests
         Engine.Pause(false);
         game.Run(0.1f);
         Assert.Equal(new[] { "Suspend", "Resume", "SetDebugMode", "Connect", "SetGUID" }, Noah.Instance.calls);
+        new GameObject("Noah2").AddComponent<AD_NoahManager>();
+        Assert.Equal(0, Count("Close"));
         Object.Destroy(AD_NoahManager.instance.gameObject);
         Assert.Equal(new[] { "Suspend", "Close" }, Noah.Instance.calls.TakeLast(2));
     }

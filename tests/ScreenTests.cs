@@ -72,7 +72,7 @@ public class ScreenTests
         Assert.Equal("TAP:" + nl + "1", game.Ui<Text>("Text_TapDamage").text);
         Assert.Equal("DPS: 2倍中" + nl + "15", game.Ui<Text>("Text_Dps").text);
         Assert.Equal(0.25f, game.Ui<Image>("Img_Gage").fillAmount);
-        Assert.Equal("150/200", game.Ui<Text>("Text_HP").text);
+        Assert.Equal("50/200", game.Ui<Text>("Text_HP").text);
         Assert.Equal("12.3 Sec", game.Ui<Text>("Text_Timer").text);
         Assert.Equal("stage/Stage02.png", game.Ui<Image>("Bt_Bg").sprite.name);
         Image enemy = game.Ui<Image>("Img_Enemy");

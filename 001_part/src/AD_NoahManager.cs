@@ -427,6 +427,11 @@ public class AD_NoahManager : MonoBehaviour, NoahHandlerInterface
     /// </summary>
     public void OnDestroy()
     {
+        // A duplicate destroyed in Awake leaves the surviving manager's SDK alone.
+        if (instance != this)
+        {
+            return;
+        }
         // Suspend runs before Close.
         Noah.Instance.Suspend();
         Noah.Instance.Close();

@@ -408,7 +408,7 @@ public class AdManager : MonoBehaviour, IRecieverMessage {
         //------ここまでー
 
         //ゲーム総生産数のインタースティシャル（20XX億～）
-        var totalInterBuf = Server.GetBind("total_prod_interstitial_timing", 0).Split(new char[] { '|' });
+        var totalInterBuf = Server.GetBind("total_prod_interstitial_timing", 0).Split(new char[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
         if (totalInterBuf.Length >= 1) {
             totalProdTarget = new double[totalInterBuf.Length];
 
@@ -564,6 +564,9 @@ public class CARewardManager : MonoBehaviour
         Obj_BackApp.SetActive(false);
         if (w != null) {
             Destroy(w.gameObject);
+        }
+        if (AdManager.ins != null) {
+            AdManager.ins.ResumeShowingBanner();
         }
     }
 

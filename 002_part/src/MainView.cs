@@ -114,7 +114,7 @@ public class MainView : MonoBehaviour, IRecieverMessage
 		}
 		
 		// HP
-		uiText_HP.text = string.Empty +	App.FormatDoubleUnit(App.EnemyMAXHP - App.enemyHP) + "/" +
+		uiText_HP.text = string.Empty +	App.FormatDoubleUnit(App.enemyHP) + "/" +
 												App.FormatDoubleUnit(App.EnemyMAXHP);
 		
 		if(App.enemyEvo >= 1){
