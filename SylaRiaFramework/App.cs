@@ -52,12 +52,16 @@ namespace SylaRiaFramework
 		// 単位（4桁ごと）
 		private static readonly string[] units = { "", "万", "億", "兆", "京", "垓", "秭", "穣" };
 
+		// Resources のテキストの空でない行
+		private static IEnumerable<string> LoadLines(string path)
+		{
+			return Resources.Load<TextAsset>(path).text.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
+				.Select(line => line.TrimEnd('\r'));
+		}
+
 		private static string[][] LoadCsv(string path)
 		{
-			TextAsset asset = Resources.Load<TextAsset>(path);
-			return asset.text.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
-				.Select(line => line.TrimEnd('\r').Split(','))
-				.ToArray();
+			return LoadLines(path).Select(line => line.Split(',')).ToArray();
 		}
 
 		private static string[,] ToTable(string[][] rows)
@@ -78,9 +82,8 @@ namespace SylaRiaFramework
 		{
 			if(langFile != User.languageFile){
 				langFile = User.languageFile;
-				lang = Resources.Load<TextAsset>("Lang/" + langFile).text
-					.Split(new char[] { '\n' }, StringSplitOptions.RemoveEmptyEntries)
-					.Select(line => line.TrimEnd('\r').Split(new char[] { '=' }, 2))
+				lang = LoadLines("Lang/" + langFile)
+					.Select(line => line.Split(new char[] { '=' }, 2))
 					.ToDictionary(p => p[0], p => p[1]);
 			}
 			string text;

@@ -56,9 +56,8 @@ public class WebViewObject : MonoBehaviour
 {
     public string url;
     public bool isVisible;
-    private Action<string> callback;
 
-    public void Init(Action<string> cb) { callback = cb; }
+    public void Init(Action<string> cb) { }
     public void SetVisibility(bool visible) { isVisible = visible; }
     public void SetMargins(int left, int top, int right, int bottom) { }
 
