@@ -35,9 +35,7 @@ namespace AssetBundles
 
         private static Texture2D Texture(KeyValuePair<string, byte[]> file)
         {
-            Texture2D tex = new Texture2D(2, 2, TextureFormat.ATC_RGBA8, false) { name = Path.GetFileNameWithoutExtension(file.Key) };
-            tex.LoadImage(file.Value);
-            return tex;
+            return Texture2D.FromPng(Path.GetFileNameWithoutExtension(file.Key), file.Value);
         }
 
         /// <summary>The texture of asset.png; null when the bundle has none.</summary>
@@ -50,10 +48,7 @@ namespace AssetBundles
         public T[] GetAssetAll<T>() where T : UnityEngine.Object
         {
             return Pngs().Where(f => Path.GetFileName(f.Key).StartsWith(assetName)).OrderBy(f => f.Key, StringComparer.Ordinal)
-                .Select(f => {
-                    Texture2D tex = Texture(f);
-                    return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.Tight) as T;
-                }).ToArray();
+                .Select(f => Sprite.Whole(Texture(f)) as T).ToArray();
         }
     }
 

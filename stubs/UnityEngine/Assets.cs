@@ -35,6 +35,14 @@ namespace UnityEngine
             height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
             return true;
         }
+
+        /// <summary>A texture named name, sized from the PNG data.</summary>
+        internal static Texture2D FromPng(string name, byte[] data)
+        {
+            Texture2D tex = new Texture2D(2, 2, TextureFormat.ATC_RGBA8, false) { name = name };
+            tex.LoadImage(data);
+            return tex;
+        }
     }
 
     public class Sprite : Object
@@ -45,6 +53,12 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType)
         {
             return new Sprite { texture = texture, rect = rect, name = texture.name };
+        }
+
+        /// <summary>A sprite of the whole texture, pivot at the centre.</summary>
+        internal static Sprite Whole(Texture2D texture)
+        {
+            return Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.Tight);
         }
     }
 
@@ -103,9 +117,7 @@ namespace UnityEngine
             if (type == typeof(AudioClip)) {
                 return new AudioClip { name = name };
             }
-            Texture2D tex = new Texture2D(2, 2, TextureFormat.ATC_RGBA8, false) { name = name };
-            tex.LoadImage(File.ReadAllBytes(file));
-            return Sprite.Create(tex, new Rect(0, 0, tex.width, tex.height), new Vector2(0.5f, 0.5f), 100, 0, SpriteMeshType.Tight);
+            return Sprite.Whole(Texture2D.FromPng(name, File.ReadAllBytes(file)));
         }
     }
 
@@ -141,14 +153,7 @@ namespace UnityEngine
             isDone = true;
         }
 
-        public Texture2D texture
-        {
-            get {
-                Texture2D tex = new Texture2D(2, 2, TextureFormat.ATC_RGBA8, false);
-                tex.LoadImage(bytes);
-                return tex;
-            }
-        }
+        public Texture2D texture { get { return Texture2D.FromPng(null, bytes); } }
 
         public void Dispose() { }
     }
