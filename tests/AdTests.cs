@@ -1,5 +1,5 @@
-// Jobs 3 to 10: ad start, banner rotation, interstitial, close, resume, auto- and total-production
-// ads, CA reward wall.
+// Ad start, banner rotation, interstitial, close, resume, auto- and total-production ads, CA reward
+// wall.
 using System;
 using System.Security.Cryptography;
 using System.Text;

@@ -1,4 +1,4 @@
-// Jobs 11 to 14: Noah connect, banner and callbacks, offer wall, pause.
+// Noah connect, banner and callbacks, offer wall, pause.
 using System.Linq;
 using NoahUnity;
 using UnityEngine;

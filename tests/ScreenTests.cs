@@ -1,4 +1,4 @@
-// Jobs 17, 18, 20 to 23: free walls, purchase, battle, party, share and stage select screens.
+// Free walls, purchase, battle, party, share and stage select screens.
 using System;
 using System.Linq;
 using SylaRiaFramework;

@@ -1,4 +1,4 @@
-// Jobs 1, 2, 15, 16, 19: server settings, connection lost, IGAWorks, sprite downloads, loading screen.
+// Server settings, connection lost, IGAWorks, sprite downloads, loading screen.
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
