@@ -91,9 +91,9 @@ public class FreeView : MonoBehaviour, IRecieverMessage
 		wallOrders = wall_order.Split(new string[] { "|" }, System.StringSplitOptions.RemoveEmptyEntries);
 
 		//バナーを表示する
-		int urlCount = wallOrders.Length;
+		int wallCount = wallOrders.Length;
 		// A count of zero or above four leaves the slot visibility as it was.
-		if( urlCount == 1 ){
+		if( wallCount == 1 ){
 			Free1.SetActive(true);
 			Free2.SetActive(false);
 			Free3.SetActive(false);
@@ -101,17 +101,17 @@ public class FreeView : MonoBehaviour, IRecieverMessage
 		
 			Free1.FindDeep("Text").GetComponent<Text>().text = "Free";
 			
-		}else if(urlCount == 2){
+		}else if(wallCount == 2){
 			Free1.SetActive(true);
 			Free2.SetActive(true);
 			Free3.SetActive(false);
 			Free4.SetActive(false);
-		}else if(urlCount == 3){
+		}else if(wallCount == 3){
 			Free1.SetActive(true);
 			Free2.SetActive(true);
 			Free3.SetActive(true);
 			Free4.SetActive(false);
-		}else if(urlCount == 4){
+		}else if(wallCount == 4){
 			Free1.SetActive(true);
 			Free2.SetActive(true);
 			Free3.SetActive(true);

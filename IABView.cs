@@ -15,8 +15,8 @@ public class IABView : MonoBehaviour, IRecieverMessage
 
 	private Text uiText_Title;
 
-	private string[] wallOrders;
-	private string wall_order;
+	private string[] buttonNames;
+	private string iab_button_name;
 
 	public void OnRecieve(string callFuncName, GameObject sender, string param)
 	{
@@ -48,32 +48,32 @@ public class IABView : MonoBehaviour, IRecieverMessage
 		
 		// Labels are read once at start, so later server changes are not shown until the popup is
 		// created again.
-		wall_order = Server.GetBind("iab_button_name");
-		if(wall_order == string.Empty){
+		iab_button_name = Server.GetBind("iab_button_name");
+		if(iab_button_name == string.Empty){
 			return;
 		}
-		wallOrders = wall_order.Split(new string[] { "|" }, System.StringSplitOptions.RemoveEmptyEntries);
+		buttonNames = iab_button_name.Split(new string[] { "|" }, System.StringSplitOptions.RemoveEmptyEntries);
 
 		//バナーを表示する
-		int urlCount = wallOrders.Length;
-		if( urlCount == 1 ){
+		int buttonCount = buttonNames.Length;
+		if( buttonCount == 1 ){
 			Buy1.SetActive(true);
-			Buy1.FindDeep("Text").GetComponent<Text>().text = wallOrders[0];
+			Buy1.FindDeep("Text").GetComponent<Text>().text = buttonNames[0];
 			Buy2.SetActive(false);
 			Buy3.SetActive(false);
-		}else if(urlCount == 2){
+		}else if(buttonCount == 2){
 			Buy1.SetActive(true);
-			Buy1.FindDeep("Text").GetComponent<Text>().text = wallOrders[0];
+			Buy1.FindDeep("Text").GetComponent<Text>().text = buttonNames[0];
 			Buy2.SetActive(true);
-			Buy2.FindDeep("Text").GetComponent<Text>().text = wallOrders[1];
+			Buy2.FindDeep("Text").GetComponent<Text>().text = buttonNames[1];
 			Buy3.SetActive(false);
-		}else if(urlCount == 3){
+		}else if(buttonCount == 3){
 			Buy1.SetActive(true);
-			Buy1.FindDeep("Text").GetComponent<Text>().text = wallOrders[0];
+			Buy1.FindDeep("Text").GetComponent<Text>().text = buttonNames[0];
 			Buy2.SetActive(true);
-			Buy2.FindDeep("Text").GetComponent<Text>().text = wallOrders[1];
+			Buy2.FindDeep("Text").GetComponent<Text>().text = buttonNames[1];
 			Buy3.SetActive(true);
-			Buy3.FindDeep("Text").GetComponent<Text>().text = wallOrders[2];
+			Buy3.FindDeep("Text").GetComponent<Text>().text = buttonNames[2];
 		}
 	}
 }
